@@ -20,7 +20,7 @@ namespace Addin.AudioConfiguration
     /// <summary>
     /// Addin for handling changes in audio configuration. Offers to use a newly attached audio device
     /// </summary>
-    [AddinDescription("AudioConfigurationAddin", Description = "Audio configuration addin")]
+    [AddinDescription(AddinId, Description = AddinDescription)]
     public class AudioConfigurationAddin : AddinBase
     {
         private const string AddinId = nameof(AudioConfigurationAddin);
@@ -30,7 +30,7 @@ namespace Addin.AudioConfiguration
         private readonly IAudioCapability _audioCap;
         private readonly AsyncLock _overlappedLock = new AsyncLock();
 
-        public AudioConfigurationAddin(IAddinHost addinHost) : base(nameof(AudioConfigurationAddin), AddinDescription)
+        public AudioConfigurationAddin(IAddinHost addinHost) : base(AddinId, AddinDescription)
         {
             _addinHost = addinHost;
             _audioCap = (IAudioCapability) Platform.Current.GetCapability(PlatformCapabilityKind.Audio);
